@@ -623,10 +623,10 @@ namespace Nokia.LBDBConv
                     // A tag seen first with one place is reused for later objects, even if their
                     // places differ.
                     LBDomainObjectsLib.ILBPlace Place = (LBDomainObjectsLib.ILBPlace)lbObj.Place;
-                    // A keyword type of 8 makes an Event location tag, and every other type makes
+                    // A keyword type of 8 makes an AutoLocation tag, and every other type makes
                     // a Normal one. MakeLocationTagIdentifier uses the same rule, so the cache
                     // keys match.
-                    MDSConstants.ENPLocationTagTypes type = lbKw.KeywordType == 8 ? MDSConstants.ENPLocationTagTypes.Event : MDSConstants.ENPLocationTagTypes.Normal;
+                    MDSConstants.ENPLocationTagTypes type = lbKw.KeywordType == 8 ? MDSConstants.ENPLocationTagTypes.AutoLocation : MDSConstants.ENPLocationTagTypes.Normal;
                     string key = MakeLocationTagIdentifier(lbKw);
                     if (!m_locationTagMap.ContainsKey(key))
                     {
@@ -1329,9 +1329,9 @@ namespace Nokia.LBDBConv
             {
                 string strID = kw.Keyword.Trim();
                 // The keyword is followed by the numeric tag type. For example, "Paris" with type
-                // 8 gives "Paris" plus the Event value. The other overload rebuilds this key from
-                // Title and Type.
-                strID += (int)(kw.KeywordType == 8 ? MDSConstants.ENPLocationTagTypes.Event : MDSConstants.ENPLocationTagTypes.Normal);
+                // 8 gives "Paris" plus the AutoLocation value. The other overload rebuilds this key
+                // from Title and Type.
+                strID += (int)(kw.KeywordType == 8 ? MDSConstants.ENPLocationTagTypes.AutoLocation : MDSConstants.ENPLocationTagTypes.Normal);
                 return strID;
             }
             return "";

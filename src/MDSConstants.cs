@@ -124,6 +124,27 @@ namespace Nokia.LBDBConv
         //System Album GUIDs
         public const string NP_FAVOURITES_GUID = "{11414624-BEA4-48a8-B77A-A804B18736F3}";
         public const string NP_LATEST_IMAGES_AND_VIDEOS_GUID = "{110CBE99-AC70-475c-A589-13A123F2AEE9}";
+
+        //Names that the converter uses for the values above
+        public const string NS_DATASTORE_MDE = M_MDE_NS;
+        public const string NS_DATASTORE_DS = M_DATASTORE_NS;
+        public const string NS_DATASTORE_NP = NP_NOKIAPHOTOS_NS;
+        public const string MIMETYPE_TAG = M_TAG_MIMETYPE;
+        public const string MIMETYPE_LOCATIONTAG = NP_LOCATIONTAG_MIMETYPE;
+        public const string MIMETYPE_SMS = M_MESSAGE_SMS_MIMETYPE;
+        public const string MIMETYPE_MMS = M_MESSAGE_MMS_MIMETYPE;
+        public const string MIMETYPE_CALENDARCONTEXT = M_CALENDAR_MIMETYPE;
+        public const string MIMETYPE_LOCATIONCONTEXT = M_LOCATION_MIMETYPE;
+        public const string MIMETYPE_CONTACT = M_CONTACTCONTEXT_MIMETYPE;
+        public const string LINKTYPE_RELATED = M_LINK_RELATION_RELATED;
+        public const string LINKTYPE_SENDER = M_LINK_RELATION_SENDER;
+        public const string LINKTYPE_RECIPIENT = M_LINK_RELATION_RECIPIENT;
+        public const string ITEMIDENT_ALBUM_FAVORITE = NP_FAVOURITES_GUID;
+        //Item types that go into the yearly albums, and the item type of an object without one
+        public const string MIMETYPE_JPEG = "image/jpeg";
+        public const string MIMETYPE_3GPP = "video/3gpp";
+        public const string MIMETYPE_MP4 = "video/mp4";
+        public const string MIMETYPE_NPITEM = "application/vnd.nokia.nokiaphotos.nokiaphotositem";
         #endregion
 
         //Invalid values for items read from LB database
