@@ -15,7 +15,7 @@ namespace Nokia.LBDBConv.Tests
     /// An old database folder in a temporary directory: the XML database file and the objects'
     /// files under DataStore, as the stand-in mapper reads them.
     /// </summary>
-    sealed class OldDatabase : IDisposable
+    public sealed class OldDatabase : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "lbdb-" + Guid.NewGuid().ToString("N"));
 
@@ -46,7 +46,7 @@ namespace Nokia.LBDBConv.Tests
     /// One run of the converter on a BackgroundWorker, as its caller runs it, with what its events
     /// reported.
     /// </summary>
-    sealed class Conversion
+    public sealed class Conversion
     {
         public static readonly Dictionary<string, string> Strings = new Dictionary<string, string> {
             { "IDS_LIFEBLOG", "Lifeblog" },
