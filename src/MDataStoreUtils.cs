@@ -171,9 +171,8 @@ namespace Nokia.LBDBConv
                     albumItem.Changed = false;
                     if (!albumItem.Properties.KeyExists(MDSConstants.M_ALBUM_TYPE, MDSConstants.M_MDE_NS))
                     {
-                        // A Latest album missing its type is given the free user album type, not
-                        // EMLastImagesAlbum.
-                        albumItem.Properties[MDSConstants.M_ALBUM_TYPE, MDSConstants.M_MDE_NS] = (Int64)EMAlbumType.EMFreeUserAlbum;
+                        // A Latest album missing its type is given its own type, EMLastImagesAlbum.
+                        albumItem.Properties[MDSConstants.M_ALBUM_TYPE, MDSConstants.M_MDE_NS] = (Int64)EMAlbumType.EMLastImagesAlbum;
                         DataStore.Update(albumItem, EMDataStoreUpdateFlags.DataStoreUpdateNoNumbering);
                     }
                 }

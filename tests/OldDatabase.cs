@@ -21,6 +21,14 @@ namespace Nokia.LBDBConv.Tests
 
         public OldDatabase(string objects)
         {
+            Write(objects);
+        }
+
+        /// <summary>
+        /// Writes the database file with these objects in place of what it held.
+        /// </summary>
+        public void Write(string objects)
+        {
             Directory.CreateDirectory(Path.Combine(Folder, "DataBase_2"));
             System.IO.File.WriteAllText(Path.Combine(Folder, "DataBase_2", "NokiaLifeblogDataBase.db3"),
                 "<LifeblogDatabase>" + objects + "</LifeblogDatabase>");
