@@ -149,7 +149,8 @@ namespace Nokia.LBDBConv.Tests
         public void WorkTakesTheUICultureFromTheLauncherSetting()
         {
             const string key = @"Software\Nokia\NSLauncher";
-            bool existed = Registry.LocalMachine.OpenSubKey(key) != null;
+            string created = Registry.LocalMachine.OpenSubKey(@"Software\Nokia") == null ? @"Software\Nokia"
+                : Registry.LocalMachine.OpenSubKey(key) == null ? key : null;
             List<string> cultures = new List<string>();
             try
             {
@@ -162,8 +163,8 @@ namespace Nokia.LBDBConv.Tests
             {
                 using (RegistryKey launcher = Registry.LocalMachine.OpenSubKey(key, true))
                     launcher.DeleteValue("CurrentUICulture");
-                if (!existed)
-                    Registry.LocalMachine.DeleteSubKeyTree(key);
+                if (created != null)
+                    Registry.LocalMachine.DeleteSubKeyTree(created);
             }
 
             Assert.NotEmpty(cultures);
