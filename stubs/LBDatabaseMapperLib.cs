@@ -65,6 +65,7 @@ namespace LBDatabaseMapperLib
 
         private ILBConnectionInfo _connInfo;
         private XmlDocument _database;
+        private readonly Dictionary<string, XmlElement> _objects = new Dictionary<string, XmlElement>();
 
         public void Init(ILBConnectionInfo connInfo, int flags)
         {
@@ -75,6 +76,9 @@ namespace LBDatabaseMapperLib
                 throw new InvalidDataException(connInfo.DatabasePath + " is not a " + ROOT + " document");
             _connInfo = connInfo;
             _database = database;
+            _objects.Clear();
+            foreach (XmlElement element in database.DocumentElement.GetElementsByTagName("Object"))
+                _objects[element.GetAttribute("LBObjectGUID")] = element;
         }
 
         public object GetLBObjects(int objectKind, DateTime fromTime, DateTime toTime, int fromID, int toID,
@@ -92,11 +96,8 @@ namespace LBDatabaseMapperLib
         {
             CheckInit();
             LBObjectClass obj = (LBObjectClass)lbObject;
-            XmlElement element = null;
-            foreach (XmlElement candidate in _database.DocumentElement.GetElementsByTagName("Object"))
-                if (candidate.GetAttribute("LBObjectGUID") == obj.LBObjectGUID)
-                    element = candidate;
-            if (element == null)
+            XmlElement element;
+            if (!_objects.TryGetValue(obj.LBObjectGUID, out element))
                 throw new ArgumentException("No object " + obj.LBObjectGUID + " in the database", "lbObject");
 
             obj.Tags = Children<LBObjectKeywordClass>(element, "Tag");

@@ -78,6 +78,7 @@ namespace Nokia.MPlatform.MDataStore
         private static readonly Regex s_filter = new Regex("^\\s*\\w+\\.(\\w+)\\s*=\\s*\"((?:[^\"\\\\]|\\\\.)*)\"\\s*$");
 
         private readonly List<MItemClass> _items = new List<MItemClass>();
+        private readonly HashSet<string> _guids = new HashSet<string>();
         private readonly HashSet<string> _types = new HashSet<string> {
             "Item", LINK, "Image", "Audio", "Video", "Message", "Tag", "Album",
             "LocationContext", "CalendarContext", "ContactContext" };
@@ -128,16 +129,12 @@ namespace Nokia.MPlatform.MDataStore
             }
 
             HashSet<string> guids = new HashSet<string>();
-            foreach (MItemClass item in _items)
-                if (item.GUID != null)
-                    guids.Add(item.GUID);
-
             IMEnum added = new MEnumClass();
             foreach (IMItem item in given)
             {
                 if (!_types.Contains(item.SchemaType ?? ""))
                     throw new ArgumentException("Unknown schema type: " + item.SchemaType, "items");
-                if (item.GUID != null && !guids.Add(item.GUID))
+                if (item.GUID != null && (_guids.Contains(item.GUID) || !guids.Add(item.GUID)))
                 {
                     if ((flags & EMDataStoreAddFlags.MDS_ADD_IGNOREDUPLICATES) == 0)
                         throw new ArgumentException("Item already stored: " + item.GUID, "items");
@@ -148,6 +145,7 @@ namespace Nokia.MPlatform.MDataStore
 
             foreach (MItemClass item in added)
                 _items.Add(item.Copy());
+            _guids.UnionWith(guids);
             return added;
         }
 
