@@ -68,7 +68,6 @@ namespace Nokia.LBDBConv.Tests
         public readonly IMDataStore Store;
         public readonly LifeblogDBConverter Converter;
         public readonly List<string> Problems = new List<string>();
-        public readonly List<Exception> Exceptions = new List<Exception>();
         public readonly List<IMEnum> Added = new List<IMEnum>();
         public readonly List<string> Progress = new List<string>();
         public object Result;
@@ -81,7 +80,6 @@ namespace Nokia.LBDBConv.Tests
             Converter.DataStore = Store;
             Converter.LocalizeString += new LifeblogDBConverter.LocalizeStringDelegate(localize ?? (id => Strings[id]));
             Converter.OnExceptionSSE += (source, message, ex) => Problems.Add(source + ": " + message);
-            Converter.OnException += ex => Exceptions.Add(ex);
             Converter.AddedToDS += items => Added.Add(items);
         }
 
