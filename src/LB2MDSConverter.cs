@@ -217,17 +217,19 @@ namespace Nokia.LBDBConv
                 throw new Exception("MDatastore or LB Database not initialized.");
 
             ILBObject failedObj = null;
+            int nFailedBefore = failedObjects.Count;
             // Clamps the range to the end of the enumeration. For example, with 10 objects, a
             // start of 8 and a count of 5, the loop runs over indexes 8 and 9 only.
             int to = Math.Min(lbObjectIDs.GetCount(), nFromIndex + nCount);
             IMEnum eEnum = new MEnumClass();
             for (int nLBObjIndex = nFromIndex; nLBObjIndex < to; ++nLBObjIndex)
             {
+                ILBObject lbObj = null;
                 try
                 {
                     IMItem item = new MItemClass();
 
-                    ILBObject lbObj = (ILBObject)lbObjectIDs.GetAt(nLBObjIndex);
+                    lbObj = (ILBObject)lbObjectIDs.GetAt(nLBObjIndex);
                     if (needsPopulate)
                         m_DB.Populate(lbObj, (int)LBDBPopulateMask.LBDBPO_ALL, 0);
 
@@ -241,8 +243,7 @@ namespace Nokia.LBDBConv
                         failedObjects.Add(lbObj);
                         continue;
                     }
-                    // Set only after both checks pass. Objects that were already put in
-                    // failedObjects by a check are not added a second time by the catch below.
+                    // Set only after both checks pass, for the single-object call below.
                     failedObj = lbObj;
                     IMEnum result = Convert(item, lbObj);
                     // Convert returns null when the GUID already exists and the stored item is at
@@ -254,10 +255,9 @@ namespace Nokia.LBDBConv
                 }
                 catch (Exception ex)
                 {
-                    // failedObj is still the object converted on an earlier pass if the exception
-                    // happens before the assignment above. It can also be null on the first
-                    // object.
-                    failedObjects.Add(failedObj);
+                    // The object that threw is recorded; when GetAt itself throws there is none.
+                    if (lbObj != null)
+                        failedObjects.Add(lbObj);
                     _lbdbconverter.ReportException( ex );
                 }
             }
@@ -270,6 +270,10 @@ namespace Nokia.LBDBConv
             }
             catch (Exception ex)
             {
+                // Nothing of the batch was stored, so the tags, places, location tags, contacts
+                // and albums that it created are dropped from the caches to be created again.
+                Uncache(eEnum);
+
                 // A single-object call that still fails is recorded and stops here. This ends the
                 // per-object retry below, so it cannot recurse again.
                 if (nCount == 1 && failedObj != null)
@@ -279,7 +283,9 @@ namespace Nokia.LBDBConv
                     return 1;
                 }
 
-                // it failed to add this batch of items, invoke it again with single item in order to add as many items as possible
+                // it failed to add this batch of items, invoke it again with single item in order to add as many items as possible;
+                // the objects that failed in this batch are recorded again by those calls
+                failedObjects.RemoveRange(nFailedBefore, failedObjects.Count - nFailedBefore);
                 for (int nLBObjIndex = nFromIndex; nLBObjIndex < to; ++nLBObjIndex)
                 {
                     ConvertAndAdd(lbObjectIDs, nLBObjIndex, 1, needsPopulate);
@@ -289,6 +295,28 @@ namespace Nokia.LBDBConv
             // Returns the size of the requested range even when some objects failed or were
             // skipped. Those objects are recorded in FailedObjects instead.
             return to - nFromIndex;
+        }
+
+        /// <summary>
+        /// Removes the items of a batch that the store refused from the caches that hold them.
+        /// </summary>
+        private void Uncache(IMEnum refused)
+        {
+            foreach (IMItem item in refused)
+            {
+                Uncache(m_tagMap, item);
+                Uncache(m_placeMap, item);
+                Uncache(m_locationTagMap, item);
+                Uncache(m_contactMap, item);
+                Uncache(m_LifeblogAlbumMap, item);
+            }
+        }
+
+        private static void Uncache<TKey>(Dictionary<TKey, IMItem> map, IMItem item)
+        {
+            foreach (KeyValuePair<TKey, IMItem> entry in new List<KeyValuePair<TKey, IMItem>>(map))
+                if (entry.Value == item)
+                    map.Remove(entry.Key);
         }
 
         /// <summary>
@@ -1275,20 +1303,20 @@ namespace Nokia.LBDBConv
         protected string MakeLocationContextIdentifier(IMItem item)
         {
             string strID = "";
-            // Only properties that are present add a part. The key built here from a stored item
-            // must match the one built from an ILBPlace, so the order and separators of the two
-            // builders must stay the same.
-            if (item.Properties.KeyExists("CellID", MDSConstants.NS_DATASTORE_MDE))
+            // Only properties that are present and pass the same checks as in the ILBPlace builder
+            // add a part. The key built here from a stored item must match the one built from an
+            // ILBPlace, so the order and separators of the two builders must stay the same.
+            if (item.Properties.KeyExists("CellID", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "CellID", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "CellID", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (item.Properties.KeyExists("CellName", MDSConstants.NS_DATASTORE_MDE))
+            if (!String.IsNullOrEmpty(GetStringProperty(item, "CellName", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetStringProperty(item, "CellName", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (item.Properties.KeyExists("Country", MDSConstants.NS_DATASTORE_MDE))
+            if (!String.IsNullOrEmpty(GetStringProperty(item, "Country", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetStringProperty(item, "Country", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (item.Properties.KeyExists("LocationAreaCode", MDSConstants.NS_DATASTORE_MDE))
+            if (item.Properties.KeyExists("LocationAreaCode", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "LocationAreaCode", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "LocationAreaCode", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (item.Properties.KeyExists("CountryCode", MDSConstants.NS_DATASTORE_MDE))
+            if (item.Properties.KeyExists("CountryCode", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "CountryCode", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "CountryCode", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (item.Properties.KeyExists("NetworkCode", MDSConstants.NS_DATASTORE_MDE))
+            if (item.Properties.KeyExists("NetworkCode", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "NetworkCode", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "NetworkCode", MDSConstants.NS_DATASTORE_MDE) + "_");
             return strID;
         }

@@ -76,8 +76,7 @@ namespace Nokia.LBDBConv
                 tagItem.SchemaType = MDSConstants.M_TAG;
                 // Data store GUIDs are wrapped in braces; NewGUID uses the same form.
                 tagItem.GUID = "{" + Guid.NewGuid() + "}";
-                // The title is stored in query-escaped form.
-                tagItem.Properties[MDSConstants.M_ITEM_TITLE, MDSConstants.M_MDE_NS] = ((IMDataStoreTools)DataStore.Tools).QueryStringEscape(strTag);
+                tagItem.Properties[MDSConstants.M_ITEM_TITLE, MDSConstants.M_MDE_NS] = strTag;
                 tagItem.Properties[MDSConstants.M_ITEM_ITEMTYPE, MDSConstants.M_MDE_NS] = MDSConstants.M_TAG_MIMETYPE;
                 return tagItem;
             }

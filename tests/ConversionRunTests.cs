@@ -103,13 +103,16 @@ namespace Nokia.LBDBConv.Tests
         [Fact]
         public void ARefusedBatchIsRetriedOneObjectAtATime()
         {
-            using (OldDatabase db = new OldDatabase(Objects("2006-05-14T10:30:00")).File("p1.jpg", "jpeg").File("p2.txt", "Hi"))
+            string lost = "<Object LBObjectGUID='p3' Name='Three' ObjectMimeType='image/jpeg' File='p3.jpg'/>";
+            using (OldDatabase db = new OldDatabase(Objects("2006-05-14T10:30:00") + lost).File("p1.jpg", "jpeg").File("p2.txt", "Hi"))
             {
                 Conversion run = new Conversion(db.Folder, new RefusingStore("{p2}")).Run(10);
 
-                Assert.Equal(new[] { "Two" }, run.Failed);
+                Assert.Equal(new[] { "Two", "Three" }, run.Failed);
                 Assert.Equal("Image", run.Item("{p1}").SchemaType);
                 Assert.Empty(run.Items("Item", "Item.GUID = \"{p2}\""));
+                Assert.NotEmpty(run.LinksFrom("{p1}"));
+                Assert.All(run.Items("Link"), link => Assert.All(new[] { "FromGUID", "ToGUID" }, end => run.Item((string)link.Properties[end, MDE])));
             }
         }
 

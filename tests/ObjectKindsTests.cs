@@ -8,7 +8,7 @@ namespace Nokia.LBDBConv.Tests
 {
     /// <summary>
     /// One conversion of a database that mixes every kind of object with location keywords,
-    /// calendar entries, senders and recipients, an unknown MIME type and a missing file.
+    /// calendar entries, senders and recipients, an unknown MIME type, a missing file and an unreadable date.
     /// </summary>
     public sealed class MixedDatabase : IDisposable
     {
@@ -33,7 +33,8 @@ namespace Nokia.LBDBConv.Tests
             "<Calendar EntryType='1' Description='Lunch, Bob'/></Object>" +
             "<Object LBObjectGUID='b2' Name='Plain' ObjectMimeType='application/vnd.nokia.lifeblog.blogpost' File='b2.bpf'/>" +
             "<Object LBObjectGUID='u1' Name='Unknown' ObjectMimeType='application/x-unknown' File='u1.bin'/>" +
-            "<Object LBObjectGUID='x1' Name='Missing' ObjectMimeType='image/jpeg' File='x1.jpg'/>";
+            "<Object LBObjectGUID='x1' Name='Missing' ObjectMimeType='image/jpeg' File='x1.jpg'/>" +
+            "<Object LBObjectGUID='d1' Name='Undated' ObjectMimeType='image/jpeg' ObjectTime='soon'/>";
 
         public readonly OldDatabase Db;
         public readonly Conversion Run;
@@ -170,7 +171,7 @@ namespace Nokia.LBDBConv.Tests
         [Fact]
         public void UnknownTypesAndMissingFilesFailWhileTheRestConverts()
         {
-            Assert.Equal(new[] { "Big", "Unknown", "Missing" }, run.Failed);
+            Assert.Equal(new[] { "Big", "Unknown", "Missing", "Undated" }, run.Failed);
             Assert.Equal(6, run.Items("Item").Count(i => i.GUID.Length == 4));
         }
 
