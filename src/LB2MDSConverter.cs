@@ -302,20 +302,20 @@ namespace Nokia.LBDBConv
         /// </summary>
         private void Uncache(IMEnum refused)
         {
+            HashSet<IMItem> items = new HashSet<IMItem>();
             foreach (IMItem item in refused)
-            {
-                Uncache(m_tagMap, item);
-                Uncache(m_placeMap, item);
-                Uncache(m_locationTagMap, item);
-                Uncache(m_contactMap, item);
-                Uncache(m_LifeblogAlbumMap, item);
-            }
+                items.Add(item);
+            Uncache(m_tagMap, items);
+            Uncache(m_placeMap, items);
+            Uncache(m_locationTagMap, items);
+            Uncache(m_contactMap, items);
+            Uncache(m_LifeblogAlbumMap, items);
         }
 
-        private static void Uncache<TKey>(Dictionary<TKey, IMItem> map, IMItem item)
+        private static void Uncache<TKey>(Dictionary<TKey, IMItem> map, HashSet<IMItem> items)
         {
             foreach (KeyValuePair<TKey, IMItem> entry in new List<KeyValuePair<TKey, IMItem>>(map))
-                if (entry.Value == item)
+                if (items.Contains(entry.Value))
                     map.Remove(entry.Key);
         }
 
@@ -1308,9 +1308,9 @@ namespace Nokia.LBDBConv
             // ILBPlace, so the order and separators of the two builders must stay the same.
             if (item.Properties.KeyExists("CellID", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "CellID", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "CellID", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (!String.IsNullOrEmpty(GetStringProperty(item, "CellName", MDSConstants.NS_DATASTORE_MDE)))
+            if (!String.IsNullOrEmpty(MDataStoreUtils.GetStringProperty(item, "CellName", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetStringProperty(item, "CellName", MDSConstants.NS_DATASTORE_MDE) + "_");
-            if (!String.IsNullOrEmpty(GetStringProperty(item, "Country", MDSConstants.NS_DATASTORE_MDE)))
+            if (!String.IsNullOrEmpty(MDataStoreUtils.GetStringProperty(item, "Country", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetStringProperty(item, "Country", MDSConstants.NS_DATASTORE_MDE) + "_");
             if (item.Properties.KeyExists("LocationAreaCode", MDSConstants.NS_DATASTORE_MDE) && MDataStoreUtils.IsValidLong(MDataStoreUtils.GetIntProperty(item, "LocationAreaCode", MDSConstants.NS_DATASTORE_MDE)))
                 strID += (MDataStoreUtils.GetIntProperty(item, "LocationAreaCode", MDSConstants.NS_DATASTORE_MDE) + "_");
